@@ -6,16 +6,20 @@ using System.Runtime.InteropServices;
 /// <summary>
 /// A fresh folder of stand-in disks (README), named by STUB_DISKS for this process and the tools
 /// it starts. Each disk is "<n> <InterfaceType> <letter>", a sparse file of the given size whose
-/// serial number is SN<n>.
+/// serial number is SN<n>. The folder of the test before is deleted.
 /// </summary>
 static class Disks
 {
+    static string last;
+
     [DllImport("libc")]
     static extern int symlink(string target, string linkpath);
 
     public static string Make(long size, params string[] disks)
     {
-        string folder = Path.Combine(Path.GetTempPath(), "albevio-disks-" + Guid.NewGuid().ToString("N"));
+        if (last != null)
+            Directory.Delete(last, true);
+        string folder = last = Path.Combine(Path.GetTempPath(), "albevio-disks-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(folder);
         List<string> lines = new List<string>();
         foreach (string disk in disks)
