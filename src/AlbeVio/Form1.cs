@@ -862,7 +862,7 @@ namespace AlbeVio
                         string oemfolder_path = Path.Combine(genv_temp_path, "ptemp_image_folder\\oem");
                         // After the raw write, the stick is reached through its drive letter
                         // again, so the new volume must be mounted at that letter.
-                        string usboemfolder_path = UsbDriveLetter.Text + @"\oem";
+                        string usboemfolder_path = UsbDriveLetter.Text + Path.DirectorySeparatorChar + "oem";
                         toolStripStatusLabel1.Text = "Copy OEM folder to USB...";
                         System.IO.Directory.CreateDirectory(usboemfolder_path);
                         // File.Copy does not overwrite, so a file already present at the
