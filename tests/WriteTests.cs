@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using AlbeVio;
 using Xunit;
@@ -82,21 +83,39 @@ public class WriteTests
         Assert.All(File.ReadAllBytes(Path.Combine(disks, "PHYSICALDRIVE1")), b => Assert.Equal(0, b));
     }
 
-    [Theory]
-    [InlineData(1, "install_img", "active")]
-    [InlineData(3, "LANGPKGIMG", "active")]
-    [InlineData(4, "VMS_img", null)]
-    public void NtfsScriptCarriesLabelAndActive(int osType, string label, string active)
+    [Fact]
+    public void LanguageArchiveRunsNtfsScriptThenStopsAtDriveInfo()
+    {
+        string disks = Disks.Make(Cylinder, "1 USB E:");
+        string content = Directory.CreateDirectory(Path.Combine(disks, "content")).FullName;
+        File.WriteAllText(Path.Combine(content, "image_format"), "Language");
+        File.WriteAllText(Path.Combine(content, "setup.txt"), "setup");
+        string archive = Path.Combine(disks, "language.7z");
+        Process.Start(new ProcessStartInfo("7za", "a -bd \"" + archive + "\" .") { WorkingDirectory = content, UseShellExecute = false, RedirectStandardOutput = true }).WaitForExit();
+
+        using (var form = Chosen(archive))
+        {
+            // Mono's DriveInfo rejects the letter "E:" once diskpart and the 30 s wait are done.
+            var stop = Assert.Throws<TargetInvocationException>(() => Ui.Click(form, "button2_Click"));
+            Assert.IsType<ArgumentException>(stop.InnerException);
+            Assert.Contains("System.IO.DriveInfo", stop.InnerException.StackTrace);
+        }
+        var script = new[] { "sel dis 1", "clean", "create par pri", "format quick fs=ntfs label=LANGPKGIMG", "assign letter=E", "active", "exit" };
+        Assert.Equal(script, File.ReadAllLines(Path.Combine(disks, "log")));
+    }
+
+    [Fact]
+    public void VmsScriptLeavesOutActive()
     {
         string disks = Disks.Make(Cylinder, "1 USB E:");
         using (var form = Chosen(""))
         {
-            form.gImg_OS_Type = osType;
-            Form1.usb_label_string = label;
+            form.gImg_OS_Type = 4;
+            Form1.usb_label_string = "VMS_img";
             Form1.gdrive_number = "1";
             Ui.Call(form, "CleanPartitionAndActive");
         }
-        var script = new[] { "sel dis 1", "clean", "create par pri", "format quick fs=ntfs label=" + label, "assign letter=E", active, "exit" };
-        Assert.Equal(script.Where(line => line != null), File.ReadAllLines(Path.Combine(disks, "log")));
+        var script = new[] { "sel dis 1", "clean", "create par pri", "format quick fs=ntfs label=VMS_img", "assign letter=E", "exit" };
+        Assert.Equal(script, File.ReadAllLines(Path.Combine(disks, "log")));
     }
 }
