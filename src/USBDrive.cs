@@ -13,7 +13,7 @@ using System.Text;
         #region USBDrive functions
 
         [DllImport("kernel32.dll", SetLastError = true)]
-        static extern IntPtr CreateFile
+        internal static extern IntPtr CreateFile
         (
             string lpFileName,
             uint dwDesiredAccess,
@@ -38,7 +38,7 @@ using System.Text;
         );
 
         [DllImport("kernel32")]
-        static extern int CloseHandle(IntPtr hObject);
+        internal static extern int CloseHandle(IntPtr hObject);
 
         [DllImport("kernel32.dll")]
         static extern bool DefineDosDevice(uint dwFlags, string lpDeviceName, StringBuilder lpTargetPath);
@@ -73,7 +73,7 @@ using System.Text;
         #region USBDrive constants
 
         static int MAX_PATH = 1024;
-        static readonly IntPtr INVALID_HANDLE_VALUE = new IntPtr(-1);
+        internal static readonly IntPtr INVALID_HANDLE_VALUE = new IntPtr(-1);
 
         // device paths and letters
         string _driveNumber;
@@ -86,12 +86,12 @@ using System.Text;
         #region Win32 API Constants
 
         // device access
-        const int FILE_SHARE_READ = 0x00000001;
-        const int FILE_SHARE_WRITE = 0x00000002;
+        internal const int FILE_SHARE_READ = 0x00000001;
+        internal const int FILE_SHARE_WRITE = 0x00000002;
 
-        const uint GENERIC_READ = 0x80000000;
-        const uint GENERIC_WRITE = 0x40000000;
-        const int OPEN_EXISTING = 3;
+        internal const uint GENERIC_READ = 0x80000000;
+        internal const uint GENERIC_WRITE = 0x40000000;
+        internal const int OPEN_EXISTING = 3;
 
         // device types
         const uint FILE_DEVICE_DISK = 0x00000007;
