@@ -31,6 +31,15 @@ public class WriteTests
         return form;
     }
 
+    /// <summary>
+    /// Packs the folder's files with 7za into the archive and returns its path.
+    /// </summary>
+    static string Pack(string content, string archive)
+    {
+        Process.Start(new ProcessStartInfo("7za", "a -bd \"" + archive + "\" .") { WorkingDirectory = content, UseShellExecute = false, RedirectStandardOutput = true }).WaitForExit();
+        return archive;
+    }
+
     [Fact]
     public void PlainImageIsWrittenAndVerified()
     {
@@ -54,8 +63,7 @@ public class WriteTests
         File.WriteAllBytes(Path.Combine(content, "vessapp2000_nvr_target_install_usb_raw.img"), Image((int)MiB));
         Directory.CreateDirectory(Path.Combine(content, "oem", "conf"));
         File.WriteAllText(Path.Combine(content, "oem", "conf", "site.txt"), "site");
-        string archive = Path.Combine(disks, "linux.7z");
-        Process.Start(new ProcessStartInfo("7za", "a -bd \"" + archive + "\" .") { WorkingDirectory = content, UseShellExecute = false, RedirectStandardOutput = true }).WaitForExit();
+        string archive = Pack(content, Path.Combine(disks, "linux.7z"));
         if (Directory.Exists("E:"))
             Directory.Delete("E:", true);
 
@@ -90,8 +98,7 @@ public class WriteTests
         string content = Directory.CreateDirectory(Path.Combine(disks, "content")).FullName;
         File.WriteAllText(Path.Combine(content, "image_format"), "Language");
         File.WriteAllText(Path.Combine(content, "setup.txt"), "setup");
-        string archive = Path.Combine(disks, "language.7z");
-        Process.Start(new ProcessStartInfo("7za", "a -bd \"" + archive + "\" .") { WorkingDirectory = content, UseShellExecute = false, RedirectStandardOutput = true }).WaitForExit();
+        string archive = Pack(content, Path.Combine(disks, "language.7z"));
 
         using (var form = Chosen(archive))
         {
