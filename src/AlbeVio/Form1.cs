@@ -538,9 +538,9 @@ namespace AlbeVio
 
                 progress.show("Flashing...");
                 childThread.Start();
-                // Spins until the thread reports alive, so the next loop cannot see IsAlive false
-                // before the thread has started.
-                while (childThread.IsAlive == false)
+                // Spins until the thread reports alive or has already ended, so the next loop cannot
+                // see IsAlive false before the thread has started.
+                while (childThread.IsAlive == false && childThread.Join(0) == false)
                 {
                 }
 
@@ -813,7 +813,7 @@ namespace AlbeVio
                         Thread childThread = new Thread(unzip_th);
 
                         childThread.Start();
-                        while (childThread.IsAlive == false)
+                        while (childThread.IsAlive == false && childThread.Join(0) == false)
                         {
                         }
 
@@ -924,7 +924,7 @@ namespace AlbeVio
                         Thread childThread = new Thread(unzip_th2);
 
                         childThread.Start();
-                        while (childThread.IsAlive == false)
+                        while (childThread.IsAlive == false && childThread.Join(0) == false)
                         {
                         }
 
@@ -958,7 +958,7 @@ namespace AlbeVio
                         Thread childThread2 = new Thread(unzip_th);
 
                         childThread2.Start();
-                        while (childThread2.IsAlive == false)
+                        while (childThread2.IsAlive == false && childThread2.Join(0) == false)
                         {
                         }
 
@@ -1096,7 +1096,7 @@ namespace AlbeVio
                     Thread th = new Thread(threadDelegate);
 
                     th.Start();
-                    while (th.IsAlive == false)
+                    while (th.IsAlive == false && th.Join(0) == false)
                     {
                     }
                     // Pumps messages while diskpart runs so output lines reach the status bar.
