@@ -64,6 +64,22 @@ public class UsbTests
     }
 
     [Fact]
+    public void ResetReportsAFailedDiskpart()
+    {
+        string disks = Disks.Make(MiB, "1 USB E:");
+        using (var form = Ui.Open())
+        {
+            Ui.Click(form, "comboBox1_DropDown");
+            Ui.Get<ComboBox>(form, "UsbDriveLetter").SelectedIndex = 0;
+            // The stick is pulled out: diskpart refuses "sel dis 1".
+            File.Delete(Path.Combine(disks, "PHYSICALDRIVE1"));
+
+            Assert.Equal(new[] { "Format aborted!\n" }, Ui.Click(form, "button3_Click"));
+            Assert.Equal("Format aborted!", Ui.Get<ToolStripStatusLabel>(form, "toolStripStatusLabel1").Text);
+        }
+    }
+
+    [Fact]
     public void ResetWithNoStickChosenAsksForOne()
     {
         string disks = Disks.Make(MiB, "1 USB E:");

@@ -112,6 +112,23 @@ public class WriteTests
     }
 
     [Fact]
+    public void NtfsRouteStopsWhenDiskpartFails()
+    {
+        string disks = Disks.Make(Cylinder, "1 USB E:");
+        string content = Directory.CreateDirectory(Path.Combine(disks, "content")).FullName;
+        File.WriteAllText(Path.Combine(content, "image_format"), "Windows");
+        string archive = Pack(content, Path.Combine(disks, "windows.7z"));
+
+        using (var form = Chosen(archive))
+        {
+            // The stick is pulled out: diskpart refuses "sel dis 1".
+            File.Delete(Path.Combine(disks, "PHYSICALDRIVE1"));
+            Assert.Equal(new[] { Confirm, "Clean USB failed!" }, Ui.Click(form, "button2_Click"));
+        }
+        Assert.False(File.Exists(Path.Combine(disks, "log")));
+    }
+
+    [Fact]
     public void VmsScriptLeavesOutActive()
     {
         string disks = Disks.Make(Cylinder, "1 USB E:");

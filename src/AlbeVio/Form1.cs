@@ -301,12 +301,14 @@ namespace AlbeVio
                     p.Start();
                     p.BeginOutputReadLine();
                     p.WaitForExit();
+                    gErrorFlag = p.ExitCode;
 
                     File.Delete(inputfile);
 
                 }
                 catch (Exception e)
                 {
+                    gErrorFlag = 1;
                     MessageBox.Show("Clean partition process failed!\n" + e.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
@@ -314,7 +316,8 @@ namespace AlbeVio
 
         /// <summary>
         /// Same sequence as CleanPartition but formats NTFS with usb_label_string. Type 4 leaves
-        /// out "active"; every other type marks the partition active.
+        /// out "active"; every other type marks the partition active. The result goes to
+        /// gErrorFlag, as in CleanPartition.
         /// </summary>
         private void CleanPartitionAndActive()
         {
@@ -356,12 +359,14 @@ namespace AlbeVio
 
                     p.Start();
                     p.WaitForExit();
+                    gErrorFlag = p.ExitCode;
 
                     File.Delete(inputfile);
 
                 }
                 catch (Exception e)
                 {
+                    gErrorFlag = 1;
                     MessageBox.Show("Clean partition process failed!\n" + e.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
@@ -946,6 +951,12 @@ namespace AlbeVio
                             Thread.Sleep(500);
                         }
 
+                        if (gErrorFlag != 0)
+                        {
+                            MessageBox.Show("Clean USB failed!");
+                            goto CleanExit;
+                        }
+
 
                         // Unpacking starts 30 s after diskpart returns and targets the letter the
                         // script assigned. The UI does not pump messages during this wait.
@@ -1064,7 +1075,8 @@ namespace AlbeVio
 
         /// <summary>
         /// Resets the stick to one FAT32 partition through CleanPartition on a worker thread.
-        /// CleanPartition shows its own error box when it fails.
+        /// CleanPartition shows its own error box when diskpart cannot run, and leaves diskpart's
+        /// exit code in gErrorFlag.
         /// </summary>
         private void button3_Click(object sender, EventArgs e)
         {
@@ -1106,7 +1118,7 @@ namespace AlbeVio
                         Application.DoEvents();
                     }
 
-                    ret = 0;
+                    ret = gErrorFlag;
                 }
                 else
                 {
