@@ -32,11 +32,12 @@ public class WriteTests
     }
 
     /// <summary>
-    /// Packs the folder's files with 7za into the archive and returns its path.
+    /// Packs the folder's files with 7za into the archive and returns its path. PPMd unpacks
+    /// slowly, so an entry behind a large one takes seconds to come out.
     /// </summary>
     static string Pack(string content, string archive)
     {
-        Process.Start(new ProcessStartInfo("7za", "a -bd \"" + archive + "\" .") { WorkingDirectory = content, UseShellExecute = false, RedirectStandardOutput = true }).WaitForExit();
+        Process.Start(new ProcessStartInfo("7za", "a -bd -m0=PPMd \"" + archive + "\" .") { WorkingDirectory = content, UseShellExecute = false, RedirectStandardOutput = true }).WaitForExit();
         return archive;
     }
 
@@ -63,6 +64,10 @@ public class WriteTests
         File.WriteAllBytes(Path.Combine(content, "vessapp2000_nvr_target_install_usb_raw.img"), Image((int)MiB));
         Directory.CreateDirectory(Path.Combine(content, "oem", "conf"));
         File.WriteAllText(Path.Combine(content, "oem", "conf", "site.txt"), "site");
+        // Named to come before image_format, which then takes some seconds to unpack.
+        byte[] data = new byte[12 * MiB];
+        new Random(1).NextBytes(data);
+        File.WriteAllText(Path.Combine(content, "data.txt"), Convert.ToBase64String(data));
         string archive = Pack(content, Path.Combine(disks, "linux.7z"));
         if (Directory.Exists("E:"))
             Directory.Delete("E:", true);

@@ -696,10 +696,11 @@ namespace AlbeVio
                 pr_psi.RedirectStandardOutput = true;
                 using (Process proc = Process.Start(pr_psi))
                 {
-                    // A fixed wait rather than WaitForExit. If the marker file is not present
-                    // afterwards, gImg_OS_Type stays -1 and the image takes the NTFS route with
-                    // the install_img label.
-                    Thread.Sleep(2000);
+                    // Waits for 7za to exit, reading its output first so a full pipe cannot stall
+                    // it. If the marker file is not present afterwards, gImg_OS_Type stays -1 and
+                    // the image takes the NTFS route with the install_img label.
+                    proc.StandardOutput.ReadToEnd();
+                    proc.WaitForExit();
 
                     if (File.Exists(temp_file))
                     {
