@@ -477,6 +477,7 @@ namespace AlbeVio
             // Capacity is compared in sectors, using the drive's own sector size read above.
             if (number_of_sectors < rw_sector_count)
             {
+                usb_drive.closeDevHandle();
                 MessageBox.Show("The capacity of target USB is too small.");
                 return 1;
             }
@@ -484,6 +485,7 @@ namespace AlbeVio
             // Rejects an empty image and one smaller than a single sector.
             if ((rw_image_size < 1) || (rw_sector_count < 1))
             {
+                usb_drive.closeDevHandle();
                 MessageBox.Show("Invalid install image.");
                 return 1;
             }
@@ -496,6 +498,7 @@ namespace AlbeVio
                 //
                 // lock volume error!
                 //
+                usb_drive.closeDevHandle();
                 MessageBox.Show("Target USB volume cannot be locked.", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 return 1;
             }
