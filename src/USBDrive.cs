@@ -256,17 +256,18 @@ using System.Text;
                     Bootsector[450] = 12;
 
                     //OFF 451 = ENDING HEADER
-                    Bootsector[451] = dec2byte(tracksPerCylinder);
+                    Bootsector[451] = dec2byte(tracksPerCylinder - 1);
 
                     //OFF 452 = STARTING CYLINDER MUST BE SPLITTED INTO 2 PARTS. 
                     //FIRST PART IS THE LEFT OVER BEEN THE BIG AMOUNT OF 8 BITS OF THE TOTAL OF 10 BITS. (HERE CALCULATION IS DONE TO CONVERT INTO BINARY)
                     //SECOND PART IS THE LAST 2 BITS FROM THE 10 TOTAL BITS NUMBER REPRESENTATION (HERE CONVERTION IS DONE TO CONVERT INTO BINARY).
                     //MERGE TOGETHER PART ONE AND TWO FOR HEX NUMBER. (3 COMPLEX STAGE PROCESS BEGIN...)
 
-                    string DecBinValu = hex2bin(dec2hex(cylinders));
-                    // Both values are turned into binary strings by way of hex. For example, 200
-                    // cylinders becomes "c8" and then "11001000", and 63 sectors per track becomes
-                    // "3f" and then "111111".
+                    // The ending cylinder is the last one, at most 1023, the highest that CHS holds.
+                    string DecBinValu = hex2bin(dec2hex(Math.Min(cylinders - 1, 1023)));
+                    // Both values are turned into binary strings by way of hex. For example, the
+                    // last of 200 cylinders, 199, becomes "c7" and then "11000111", and 63 sectors
+                    // per track becomes "3f" and then "111111".
                     string SecBinValu = hex2bin(dec2hex(sectorsPerTrack));
 
                     string FirstBinValu = null;
@@ -274,7 +275,7 @@ using System.Text;
 
                     // Cylinder values of 9 or 10 bits are split. The low 8 bits go into
                     // SecondBinValu. The high 1 or 2 bits are placed in front of the sector bits
-                    // in FirstBinValu. For example, 500 cylinders is "111110100", so SecondBinValu
+                    // in FirstBinValu. For example, cylinder 500 is "111110100", so SecondBinValu
                     // is "11110100" and FirstBinValu is "1" followed by the sector bits.
                     if ((DecBinValu.Length > 8) && ((DecBinValu.Length) <= 10))
                     {
@@ -284,9 +285,8 @@ using System.Text;
                     else
                     {
                         // Up to 8 bits of cylinders fit in one byte, so the sector bits stand
-                        // alone. For example, 200 cylinders and 63 sectors give 0xC8 at offset 453
-                        // and 0x3F at offset 452. For more than 10 bits, neither branch assigns
-                        // either string.
+                        // alone. For example, 200 cylinders and 63 sectors give 0xC7 at offset 453
+                        // and 0x3F at offset 452. The cap above keeps every value within 10 bits.
                         if ((DecBinValu.Length) <= 8)
                         {
                             SecondBinValu = DecBinValu.Substring(0, DecBinValu.Length);
@@ -310,7 +310,8 @@ using System.Text;
 
 
                     //CALUATION FILE SIZE
-                    Int64 bytes = cylinders * tracksPerCylinder * sectorsPerTrack;
+                    // The partition starts at sector sectorsPerTrack, so those sectors are left out.
+                    Int64 bytes = cylinders * tracksPerCylinder * sectorsPerTrack - sectorsPerTrack;
 
 
                     string hexstr = dec2hex(bytes);

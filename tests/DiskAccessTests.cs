@@ -38,8 +38,9 @@ public class DiskAccessTests
     }
 
     [Theory]
-    [InlineData(8, "00-01-01-00-0C-FF-3F-08-3F-00-00-00-08-F6-01-00")]
-    [InlineData(300, "00-01-01-00-0C-FF-7F-2C-3F-00-00-00-2C-8A-49-00")]
+    [InlineData(8, "00-01-01-00-0C-FE-3F-07-3F-00-00-00-C9-F5-01-00")]
+    [InlineData(300, "00-01-01-00-0C-FE-7F-2B-3F-00-00-00-ED-89-49-00")]
+    [InlineData(2000, "00-01-01-00-0C-FE-FF-FF-3F-00-00-00-91-43-EA-01")]
     public void Fat32MbrPacksTheGeometry(long cylinders, string partition)
     {
         Disks.Make(cylinders * Cylinder, "1 USB E:");
