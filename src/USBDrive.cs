@@ -517,6 +517,7 @@ using System.Text;
                 // The structure is read back even when the call fails, but it is only used when
                 // result is true. -1 marks a failure or a handle that is not open.
                 DISK_GEOMETRY rr = (DISK_GEOMETRY)Marshal.PtrToStructure(lpInBuffer, typeof(DISK_GEOMETRY));
+                Marshal.FreeHGlobal(lpInBuffer);
 
                 if (result)
                 {
@@ -526,8 +527,10 @@ using System.Text;
 
             }
             else
-
+            {
+                Marshal.FreeHGlobal(lpInBuffer);
                 return -1;
+            }
 
         }
 
@@ -551,6 +554,7 @@ using System.Text;
                                          out bytesReturned, IntPtr.Zero);
 
                 DISK_GEOMETRY rr = (DISK_GEOMETRY)Marshal.PtrToStructure(lpInBuffer, typeof(DISK_GEOMETRY));
+                Marshal.FreeHGlobal(lpInBuffer);
 
                 if (result)
                 {
@@ -562,7 +566,10 @@ using System.Text;
 
             }
             else
+            {
+                Marshal.FreeHGlobal(lpInBuffer);
                 return -1;
+            }
 
         }
         /// <summary>
@@ -585,6 +592,7 @@ using System.Text;
                                          out bytesReturned, IntPtr.Zero);
 
                 DISK_GEOMETRY rr = (DISK_GEOMETRY)Marshal.PtrToStructure(lpInBuffer, typeof(DISK_GEOMETRY));
+                Marshal.FreeHGlobal(lpInBuffer);
 
                 if (result)
                 {
@@ -594,7 +602,10 @@ using System.Text;
 
             }
             else
+            {
+                Marshal.FreeHGlobal(lpInBuffer);
                 return -1;
+            }
 
         }
         /// <summary>
@@ -617,6 +628,7 @@ using System.Text;
                                          out bytesReturned, IntPtr.Zero);
 
                 DISK_GEOMETRY rr = (DISK_GEOMETRY)Marshal.PtrToStructure(lpInBuffer, typeof(DISK_GEOMETRY));
+                Marshal.FreeHGlobal(lpInBuffer);
 
                 if (result)
                 {
@@ -626,7 +638,10 @@ using System.Text;
 
             }
             else
+            {
+                Marshal.FreeHGlobal(lpInBuffer);
                 return -1;
+            }
 
         }
         /// <summary>
@@ -649,6 +664,7 @@ using System.Text;
                                          out bytesReturned, IntPtr.Zero);
 
                 DISK_GEOMETRY rr = (DISK_GEOMETRY)Marshal.PtrToStructure(lpInBuffer, typeof(DISK_GEOMETRY));
+                Marshal.FreeHGlobal(lpInBuffer);
 
                 if (result)
                 {
@@ -658,7 +674,10 @@ using System.Text;
 
             }
             else
+            {
+                Marshal.FreeHGlobal(lpInBuffer);
                 return -1;
+            }
         }
 
         /// <summary>
