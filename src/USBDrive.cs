@@ -467,7 +467,8 @@ using System.Text;
 
             // The volume is opened by its letter, for example \\.\E:, and not by its physical
             // drive. The handle is read only and shares read and write access, so other openers
-            // are not blocked.
+            // are not blocked. A handle still open from an earlier call is closed first.
+            closeDevHandle();
             _deviceHandle = CreateFile(physicalDrive, GENERIC_READ, FILE_SHARE_READ | FILE_SHARE_WRITE,
                                  IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
 
@@ -486,11 +487,12 @@ using System.Text;
         /// </summary>
         public void closeDevHandle()
         {
-            // The field keeps the closed handle value after closing, so calling this twice passes
-            // the same handle to CloseHandle again.
+            // The field is reset after closing, so a second call, or a later lock, dismount or
+            // geometry call, finds no open handle.
             if (_deviceHandle != INVALID_HANDLE_VALUE)
             {
                 CloseHandle(_deviceHandle);
+                _deviceHandle = INVALID_HANDLE_VALUE;
             }
         }
 
