@@ -297,6 +297,8 @@ namespace AlbeVio
                     p.StartInfo.RedirectStandardOutput = true;
 
                     p.OutputDataReceived += new DataReceivedEventHandler(ResetProgHandler);
+                    // Lines reach the handler on the form's thread, which pumps while this runs.
+                    p.SynchronizingObject = this;
 
                     p.Start();
                     p.BeginOutputReadLine();
