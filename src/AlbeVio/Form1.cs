@@ -406,12 +406,14 @@ namespace AlbeVio
                     p.Start();
                     p.BeginOutputReadLine();
                     p.WaitForExit();
+                    gErrorFlag = p.ExitCode;
 
                     File.Delete(inputfile);
 
                 }
                 catch (Exception e)
                 {
+                    gErrorFlag = 1;
                     MessageBox.Show("Clean partition process failed!\n" + e.ToString(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
