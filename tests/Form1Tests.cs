@@ -23,7 +23,7 @@ public class Form1Tests
             box.Text = "/tmp/some.img";
             Assert.Equal("/tmp/some.img", Ui.Get<string>(form, "rw_usb_image"));
 
-            Assert.Empty(Ui.Click(form, "button1_Click"));
+            Assert.Empty(Ui.Click(form, "SelectImageButton_Click"));
 
             Assert.Equal("", box.Text);
             Assert.Equal("", Ui.Get<string>(form, "rw_usb_image"));

@@ -13,7 +13,7 @@ public class UsbTests
         Disks.Make(MiB, "1 USB E:", "2 SCSI F:", "3 IDE G:");
         using (var form = Ui.Open())
         {
-            Assert.Empty(Ui.Click(form, "comboBox1_DropDown"));
+            Assert.Empty(Ui.Click(form, "UsbDriveLetter_DropDown"));
             Assert.Equal(new[] { "E:", "F:" }, Ui.Get<ComboBox>(form, "UsbDriveLetter").Items.Cast<string>());
         }
     }
@@ -24,7 +24,7 @@ public class UsbTests
         Disks.Make(MiB);
         using (var form = Ui.Open())
         {
-            Assert.Equal(new[] { "Please insert a USB flash drive." }, Ui.Click(form, "comboBox1_DropDown"));
+            Assert.Equal(new[] { "Please insert a USB flash drive." }, Ui.Click(form, "UsbDriveLetter_DropDown"));
             Assert.Empty(Ui.Get<ComboBox>(form, "UsbDriveLetter").Items);
         }
     }
@@ -49,10 +49,10 @@ public class UsbTests
         File.WriteAllBytes(Path.Combine(disks, "PHYSICALDRIVE1"), Enumerable.Repeat((byte)7, (int)MiB).ToArray());
         using (var form = Ui.Open())
         {
-            Ui.Click(form, "comboBox1_DropDown");
+            Ui.Click(form, "UsbDriveLetter_DropDown");
             Ui.Get<ComboBox>(form, "UsbDriveLetter").SelectedIndex = 0;
 
-            Assert.Equal(new[] { "Reset USB success!\n" }, Ui.Click(form, "button3_Click"));
+            Assert.Equal(new[] { "Reset USB success!\n" }, Ui.Click(form, "ResetUsbButton_Click"));
 
             Assert.Equal("Reset USB success!", Ui.Get<ToolStripStatusLabel>(form, "toolStripStatusLabel1").Text);
             byte[] disk = File.ReadAllBytes(Path.Combine(disks, "E:"));
@@ -69,12 +69,12 @@ public class UsbTests
         string disks = Disks.Make(MiB, "1 USB E:");
         using (var form = Ui.Open())
         {
-            Ui.Click(form, "comboBox1_DropDown");
+            Ui.Click(form, "UsbDriveLetter_DropDown");
             Ui.Get<ComboBox>(form, "UsbDriveLetter").SelectedIndex = 0;
             // The stick is pulled out: diskpart refuses "sel dis 1".
             File.Delete(Path.Combine(disks, "PHYSICALDRIVE1"));
 
-            Assert.Equal(new[] { "Format aborted!\n" }, Ui.Click(form, "button3_Click"));
+            Assert.Equal(new[] { "Format aborted!\n" }, Ui.Click(form, "ResetUsbButton_Click"));
             Assert.Equal("Format aborted!", Ui.Get<ToolStripStatusLabel>(form, "toolStripStatusLabel1").Text);
         }
     }
@@ -85,7 +85,7 @@ public class UsbTests
         string disks = Disks.Make(MiB, "1 USB E:");
         using (var form = Ui.Open())
         {
-            Assert.Equal(new[] { "Please select a USB drive first!" }, Ui.Click(form, "button3_Click"));
+            Assert.Equal(new[] { "Please select a USB drive first!" }, Ui.Click(form, "ResetUsbButton_Click"));
             Assert.False(File.Exists(Path.Combine(disks, "log")));
         }
     }

@@ -24,7 +24,7 @@ public class WriteTests
     static Form1 Chosen(string image)
     {
         Form1 form = Ui.Open();
-        Ui.Click(form, "comboBox1_DropDown");
+        Ui.Click(form, "UsbDriveLetter_DropDown");
         Ui.Get<ComboBox>(form, "UsbDriveLetter").SelectedIndex = 0;
         Ui.Get<TextBox>(form, "ImagePathTextBox").Text = image;
         Ui.Get<CheckBox>(form, "VerifyDataCheckBox").Checked = true;
@@ -49,7 +49,7 @@ public class WriteTests
         File.WriteAllBytes(image, Image((int)MiB));
         using (var form = Chosen(image))
         {
-            Assert.Equal(new[] { Confirm, "Flash success!" }, Ui.Click(form, "button2_Click"));
+            Assert.Equal(new[] { Confirm, "Flash success!" }, Ui.Click(form, "WriteImageButton_Click"));
             Assert.Equal("Flashing success!", Ui.Get<ToolStripStatusLabel>(form, "toolStripStatusLabel1").Text);
         }
         Assert.Equal(File.ReadAllBytes(image), File.ReadAllBytes(Path.Combine(disks, "PHYSICALDRIVE1")).Take((int)MiB));
@@ -73,7 +73,7 @@ public class WriteTests
             Directory.Delete("E:", true);
 
         using (var form = Chosen(archive))
-            Assert.Equal(new[] { Confirm, "Flash success!" }, Ui.Click(form, "button2_Click"));
+            Assert.Equal(new[] { Confirm, "Flash success!" }, Ui.Click(form, "WriteImageButton_Click"));
 
         Assert.Equal(Image((int)MiB), File.ReadAllBytes(Path.Combine(disks, "PHYSICALDRIVE1")).Take((int)MiB));
         Assert.Equal("site", File.ReadAllText("E:/oem/conf/site.txt"));
@@ -88,11 +88,11 @@ public class WriteTests
             file.SetLength(Cylinder + 512);
 
         using (var form = Ui.Open())
-            Assert.Equal(new[] { "Please select a USB drive first!" }, Ui.Click(form, "button2_Click"));
+            Assert.Equal(new[] { "Please select a USB drive first!" }, Ui.Click(form, "WriteImageButton_Click"));
         using (var form = Chosen(""))
-            Assert.Equal(new[] { "Please select an install image." }, Ui.Click(form, "button2_Click"));
+            Assert.Equal(new[] { "Please select an install image." }, Ui.Click(form, "WriteImageButton_Click"));
         using (var form = Chosen(large))
-            Assert.Equal(new[] { Confirm, "The capacity of target USB is too small.", "Flash failed!" }, Ui.Click(form, "button2_Click"));
+            Assert.Equal(new[] { Confirm, "The capacity of target USB is too small.", "Flash failed!" }, Ui.Click(form, "WriteImageButton_Click"));
         Assert.All(File.ReadAllBytes(Path.Combine(disks, "PHYSICALDRIVE1")), b => Assert.Equal(0, b));
     }
 
@@ -108,7 +108,7 @@ public class WriteTests
         using (var form = Chosen(archive))
         {
             // Mono's DriveInfo rejects the letter "E:" once diskpart and the 30 s wait are done.
-            var stop = Assert.Throws<TargetInvocationException>(() => Ui.Click(form, "button2_Click"));
+            var stop = Assert.Throws<TargetInvocationException>(() => Ui.Click(form, "WriteImageButton_Click"));
             Assert.IsType<ArgumentException>(stop.InnerException);
             Assert.Contains("System.IO.DriveInfo", stop.InnerException.StackTrace);
         }
@@ -128,7 +128,7 @@ public class WriteTests
         {
             // The stick is pulled out: diskpart refuses "sel dis 1".
             File.Delete(Path.Combine(disks, "PHYSICALDRIVE1"));
-            Assert.Equal(new[] { Confirm, "Clean USB failed!" }, Ui.Click(form, "button2_Click"));
+            Assert.Equal(new[] { Confirm, "Clean USB failed!" }, Ui.Click(form, "WriteImageButton_Click"));
         }
         Assert.False(File.Exists(Path.Combine(disks, "log")));
     }

@@ -35,7 +35,7 @@ namespace AlbeVio
             this.SelectImageButton.TabIndex = 0;
             this.SelectImageButton.Text = "Select Image";
             this.SelectImageButton.UseVisualStyleBackColor = true;
-            this.SelectImageButton.Click += new System.EventHandler(this.button1_Click);
+            this.SelectImageButton.Click += new System.EventHandler(this.SelectImageButton_Click);
             // 
             // WriteImageButton
             // 
@@ -46,7 +46,7 @@ namespace AlbeVio
             this.WriteImageButton.TabIndex = 1;
             this.WriteImageButton.Text = "Write!";
             this.WriteImageButton.UseVisualStyleBackColor = true;
-            this.WriteImageButton.Click += new System.EventHandler(this.button2_Click);
+            this.WriteImageButton.Click += new System.EventHandler(this.WriteImageButton_Click);
             // 
             // statusStrip1
             // 
@@ -70,7 +70,7 @@ namespace AlbeVio
             this.ImagePathTextBox.Name = "ImagePathTextBox";
             this.ImagePathTextBox.Size = new System.Drawing.Size(267, 20);
             this.ImagePathTextBox.TabIndex = 3;
-            this.ImagePathTextBox.TextChanged += new System.EventHandler(this.textBox1_TextChanged);
+            this.ImagePathTextBox.TextChanged += new System.EventHandler(this.ImagePathTextBox_TextChanged);
             // 
             // UsbDriveLetter
             // 
@@ -80,7 +80,7 @@ namespace AlbeVio
             this.UsbDriveLetter.Name = "UsbDriveLetter";
             this.UsbDriveLetter.Size = new System.Drawing.Size(60, 21);
             this.UsbDriveLetter.TabIndex = 4;
-            this.UsbDriveLetter.DropDown += new System.EventHandler(this.comboBox1_DropDown);
+            this.UsbDriveLetter.DropDown += new System.EventHandler(this.UsbDriveLetter_DropDown);
             // 
             // DebugTextBox
             // 
@@ -154,7 +154,7 @@ namespace AlbeVio
             this.ResetUsbButton.TabIndex = 9;
             this.ResetUsbButton.Text = "Reset";
             this.ResetUsbButton.UseVisualStyleBackColor = true;
-            this.ResetUsbButton.Click += new System.EventHandler(this.button3_Click);
+            this.ResetUsbButton.Click += new System.EventHandler(this.ResetUsbButton_Click);
             // 
             // InstallProgressBar
             // 

@@ -75,7 +75,7 @@ namespace AlbeVio
         /// Works as a toggle: with a path present, the click only clears it, which also clears
         /// rw_usb_image through TextChanged.
         /// </summary>
-        private void button1_Click(object sender, EventArgs e)
+        private void SelectImageButton_Click(object sender, EventArgs e)
         {
             if (ImagePathTextBox.Text.Length > 0)
             {
@@ -101,7 +101,7 @@ namespace AlbeVio
         /// The list is rebuilt every time it opens, so a newly inserted stick appears. The chosen
         /// text is later used as the drive letter for DriveInfo, FORMAT and "assign letter".
         /// </summary>
-        private void comboBox1_DropDown(object sender, EventArgs e)
+        private void UsbDriveLetter_DropDown(object sender, EventArgs e)
         {
             ArrayList all_usb_list = new ArrayList();
             UsbDriveLetter.Items.Clear();
@@ -587,13 +587,13 @@ namespace AlbeVio
             return 1;
         }
 
-          /// <summary>
-          /// Main write. It resolves the physical disk, extracts the tools, checks for a 7z
-          /// archive, reads the image_format marker, then takes one of three routes: plain raw
-          /// write, raw image unpacked from the archive (type 2), or unpack onto a fresh NTFS stick
-          /// (all other types).
-          /// </summary>
-          private void button2_Click(object sender, EventArgs e)
+        /// <summary>
+        /// Main write. It resolves the physical disk, extracts the tools, checks for a 7z
+        /// archive, reads the image_format marker, then takes one of three routes: plain raw
+        /// write, raw image unpacked from the archive (type 2), or unpack onto a fresh NTFS stick
+        /// (all other types).
+        /// </summary>
+        private void WriteImageButton_Click(object sender, EventArgs e)
         {
 
             rw_usb_target = null;
@@ -1030,7 +1030,7 @@ namespace AlbeVio
 
         }
 
-        private void textBox1_TextChanged(object sender, EventArgs e)
+        private void ImagePathTextBox_TextChanged(object sender, EventArgs e)
         {
             rw_usb_image = ImagePathTextBox.Text;
         }
@@ -1086,7 +1086,7 @@ namespace AlbeVio
         /// CleanPartition shows its own error box when diskpart cannot run, and leaves diskpart's
         /// exit code in gErrorFlag.
         /// </summary>
-        private void button3_Click(object sender, EventArgs e)
+        private void ResetUsbButton_Click(object sender, EventArgs e)
         {
             panel1.Enabled = false;
             if (UsbDriveLetter.SelectedIndex != -1)
