@@ -92,7 +92,7 @@ namespace AlbeVio
             if (fdlg.ShowDialog() == System.Windows.Forms.DialogResult.OK && fdlg.FileName.Length > 0)
             {
                 ImagePathTextBox.Clear();
-                ImagePathTextBox.Text = fdlg.FileName.ToString();
+                ImagePathTextBox.Text = fdlg.FileName;
             }
             return;
         }
@@ -103,7 +103,7 @@ namespace AlbeVio
         /// </summary>
         private void UsbDriveLetter_DropDown(object sender, EventArgs e)
         {
-            ArrayList all_usb_list = new ArrayList();
+            ArrayList all_usb_list;
             UsbDriveLetter.Items.Clear();
             all_usb_list = usb_drive.getUSBDriveList();
 
@@ -600,7 +600,6 @@ namespace AlbeVio
             string usb_drive_number = null;
             int format_count = 0;
             ProcessStartInfo pr_psi = new ProcessStartInfo();
-            Process pr_proc = new Process();
 
             DebugTextBox.Clear();
             progress = new RawWriteProgress();
@@ -693,7 +692,7 @@ namespace AlbeVio
                 string temp_file = Path.Combine(genv_temp_path, "image_format");
                 string windows_key = "Windows";
                 string linux_key = "Linux";
-                string archi_key = "Language";
+                string language_key = "Language";
                 string vms_key = "VMStoGo";
                 pr_psi.FileName = gsevenza_path;
                 // Extracts only the entry named image_format into the temp folder.
@@ -711,30 +710,30 @@ namespace AlbeVio
 
                     if (File.Exists(temp_file))
                     {
-                        string file_name = File.ReadAllText(temp_file);
+                        string format_text = File.ReadAllText(temp_file);
 
                         // The keys are tested in this order and each match overwrites the last, so
                         // the last key found wins: text holding both "Windows" and "Language"
                         // gives 3.
-                        int i = file_name.IndexOf(windows_key);
+                        int i = format_text.IndexOf(windows_key);
                         if (i != -1)
                         {
                             gImg_OS_Type = 1;
                         }
 
-                        i = file_name.IndexOf(linux_key);
+                        i = format_text.IndexOf(linux_key);
                         if (i != -1)
                         {
                             gImg_OS_Type = 2;
                         }
 
-                        i = file_name.IndexOf(archi_key);
+                        i = format_text.IndexOf(language_key);
                         if (i != -1)
                         {
                             gImg_OS_Type = 3;
                         }
 
-                        i = file_name.IndexOf(vms_key);
+                        i = format_text.IndexOf(vms_key);
                         if (i != -1)
                         {
                             gImg_OS_Type = 4;
@@ -896,7 +895,6 @@ namespace AlbeVio
                         if (gOS_DiskPartSupport != 1)
                         {
                             OperatingSystem os = Environment.OSVersion;
-                            Version version = os.Version;
 
                             MessageBox.Show("Doesn't support this image type on windows version %s", os.Version.ToString());
                             goto CleanExit;
@@ -933,8 +931,8 @@ namespace AlbeVio
 
                         // Repartitioning runs on a worker thread while the loop below shows 1 to
                         // 16 dots, refreshed every 500 ms.
-                        ThreadStart unzip_th2 = new ThreadStart(CleanPartitionAndActive);
-                        Thread childThread = new Thread(unzip_th2);
+                        ThreadStart clean_th = new ThreadStart(CleanPartitionAndActive);
+                        Thread childThread = new Thread(clean_th);
 
                         childThread.Start();
                         while (childThread.IsAlive == false && childThread.Join(0) == false)
