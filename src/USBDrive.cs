@@ -503,8 +503,8 @@ using System.Text;
         {
             DISK_GEOMETRY diskGeometry = new DISK_GEOMETRY();
 
-            IntPtr lpInBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(diskGeometry));
-            Marshal.StructureToPtr(diskGeometry, lpInBuffer, false);
+            IntPtr lpOutBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(diskGeometry));
+            Marshal.StructureToPtr(diskGeometry, lpOutBuffer, false);
             int bytesReturned;
 
 
@@ -512,25 +512,25 @@ using System.Text;
             {
 
                 bool result = DeviceIoControl(_deviceHandle, IOCTL_DISK_GET_DRIVE_GEOMETRY,
-                                         IntPtr.Zero, 0, lpInBuffer,
+                                         IntPtr.Zero, 0, lpOutBuffer,
                                          Marshal.SizeOf(typeof(DISK_GEOMETRY)),
                                          out bytesReturned, IntPtr.Zero);
 
                 // The structure is read back even when the call fails, but it is only used when
                 // result is true. -1 marks a failure or a handle that is not open.
-                DISK_GEOMETRY rr = (DISK_GEOMETRY)Marshal.PtrToStructure(lpInBuffer, typeof(DISK_GEOMETRY));
-                Marshal.FreeHGlobal(lpInBuffer);
+                DISK_GEOMETRY geometry = (DISK_GEOMETRY)Marshal.PtrToStructure(lpOutBuffer, typeof(DISK_GEOMETRY));
+                Marshal.FreeHGlobal(lpOutBuffer);
 
                 if (result)
                 {
-                    return rr.BytesPerSector;
+                    return geometry.BytesPerSector;
                 }
                 else return -1;
 
             }
             else
             {
-                Marshal.FreeHGlobal(lpInBuffer);
+                Marshal.FreeHGlobal(lpOutBuffer);
                 return -1;
             }
 
@@ -543,33 +543,33 @@ using System.Text;
         {
             DISK_GEOMETRY diskGeometry = new DISK_GEOMETRY();
 
-            IntPtr lpInBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(diskGeometry));
-            Marshal.StructureToPtr(diskGeometry, lpInBuffer, false);
+            IntPtr lpOutBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(diskGeometry));
+            Marshal.StructureToPtr(diskGeometry, lpOutBuffer, false);
             int bytesReturned;
 
             if (_deviceHandle != INVALID_HANDLE_VALUE)
             {
 
                 bool result = DeviceIoControl(_deviceHandle, IOCTL_DISK_GET_DRIVE_GEOMETRY,
-                                         IntPtr.Zero, 0, lpInBuffer,
+                                         IntPtr.Zero, 0, lpOutBuffer,
                                          Marshal.SizeOf(typeof(DISK_GEOMETRY)),
                                          out bytesReturned, IntPtr.Zero);
 
-                DISK_GEOMETRY rr = (DISK_GEOMETRY)Marshal.PtrToStructure(lpInBuffer, typeof(DISK_GEOMETRY));
-                Marshal.FreeHGlobal(lpInBuffer);
+                DISK_GEOMETRY geometry = (DISK_GEOMETRY)Marshal.PtrToStructure(lpOutBuffer, typeof(DISK_GEOMETRY));
+                Marshal.FreeHGlobal(lpOutBuffer);
 
                 if (result)
                 {
                     // Cylinders is a 64-bit value, so the product is computed in 64 bits. For
                     // example, 1000 * 64 * 32 = 2,048,000 sectors.
-                    return (rr.Cylinders * rr.TracksPerCylinder * rr.SectorsPerTrack);
+                    return (geometry.Cylinders * geometry.TracksPerCylinder * geometry.SectorsPerTrack);
                 }
                 else return -1;
 
             }
             else
             {
-                Marshal.FreeHGlobal(lpInBuffer);
+                Marshal.FreeHGlobal(lpOutBuffer);
                 return -1;
             }
 
@@ -581,31 +581,31 @@ using System.Text;
         {
             DISK_GEOMETRY diskGeometry = new DISK_GEOMETRY();
 
-            IntPtr lpInBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(diskGeometry));
-            Marshal.StructureToPtr(diskGeometry, lpInBuffer, false);
+            IntPtr lpOutBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(diskGeometry));
+            Marshal.StructureToPtr(diskGeometry, lpOutBuffer, false);
             int bytesReturned;
 
             if (_deviceHandle != INVALID_HANDLE_VALUE)
             {
 
                 bool result = DeviceIoControl(_deviceHandle, IOCTL_DISK_GET_DRIVE_GEOMETRY,
-                                         IntPtr.Zero, 0, lpInBuffer,
+                                         IntPtr.Zero, 0, lpOutBuffer,
                                          Marshal.SizeOf(typeof(DISK_GEOMETRY)),
                                          out bytesReturned, IntPtr.Zero);
 
-                DISK_GEOMETRY rr = (DISK_GEOMETRY)Marshal.PtrToStructure(lpInBuffer, typeof(DISK_GEOMETRY));
-                Marshal.FreeHGlobal(lpInBuffer);
+                DISK_GEOMETRY geometry = (DISK_GEOMETRY)Marshal.PtrToStructure(lpOutBuffer, typeof(DISK_GEOMETRY));
+                Marshal.FreeHGlobal(lpOutBuffer);
 
                 if (result)
                 {
-                    return (rr.Cylinders);
+                    return (geometry.Cylinders);
                 }
                 else return -1;
 
             }
             else
             {
-                Marshal.FreeHGlobal(lpInBuffer);
+                Marshal.FreeHGlobal(lpOutBuffer);
                 return -1;
             }
 
@@ -617,31 +617,31 @@ using System.Text;
         {
             DISK_GEOMETRY diskGeometry = new DISK_GEOMETRY();
 
-            IntPtr lpInBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(diskGeometry));
-            Marshal.StructureToPtr(diskGeometry, lpInBuffer, false);
+            IntPtr lpOutBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(diskGeometry));
+            Marshal.StructureToPtr(diskGeometry, lpOutBuffer, false);
             int bytesReturned;
 
             if (_deviceHandle != INVALID_HANDLE_VALUE)
             {
 
                 bool result = DeviceIoControl(_deviceHandle, IOCTL_DISK_GET_DRIVE_GEOMETRY,
-                                         IntPtr.Zero, 0, lpInBuffer,
+                                         IntPtr.Zero, 0, lpOutBuffer,
                                          Marshal.SizeOf(typeof(DISK_GEOMETRY)),
                                          out bytesReturned, IntPtr.Zero);
 
-                DISK_GEOMETRY rr = (DISK_GEOMETRY)Marshal.PtrToStructure(lpInBuffer, typeof(DISK_GEOMETRY));
-                Marshal.FreeHGlobal(lpInBuffer);
+                DISK_GEOMETRY geometry = (DISK_GEOMETRY)Marshal.PtrToStructure(lpOutBuffer, typeof(DISK_GEOMETRY));
+                Marshal.FreeHGlobal(lpOutBuffer);
 
                 if (result)
                 {
-                    return (rr.TracksPerCylinder);
+                    return (geometry.TracksPerCylinder);
                 }
                 else return -1;
 
             }
             else
             {
-                Marshal.FreeHGlobal(lpInBuffer);
+                Marshal.FreeHGlobal(lpOutBuffer);
                 return -1;
             }
 
@@ -653,31 +653,31 @@ using System.Text;
         {
             DISK_GEOMETRY diskGeometry = new DISK_GEOMETRY();
 
-            IntPtr lpInBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(diskGeometry));
-            Marshal.StructureToPtr(diskGeometry, lpInBuffer, false);
+            IntPtr lpOutBuffer = Marshal.AllocHGlobal(Marshal.SizeOf(diskGeometry));
+            Marshal.StructureToPtr(diskGeometry, lpOutBuffer, false);
             int bytesReturned;
 
             if (_deviceHandle != INVALID_HANDLE_VALUE)
             {
 
                 bool result = DeviceIoControl(_deviceHandle, IOCTL_DISK_GET_DRIVE_GEOMETRY,
-                                         IntPtr.Zero, 0, lpInBuffer,
+                                         IntPtr.Zero, 0, lpOutBuffer,
                                          Marshal.SizeOf(typeof(DISK_GEOMETRY)),
                                          out bytesReturned, IntPtr.Zero);
 
-                DISK_GEOMETRY rr = (DISK_GEOMETRY)Marshal.PtrToStructure(lpInBuffer, typeof(DISK_GEOMETRY));
-                Marshal.FreeHGlobal(lpInBuffer);
+                DISK_GEOMETRY geometry = (DISK_GEOMETRY)Marshal.PtrToStructure(lpOutBuffer, typeof(DISK_GEOMETRY));
+                Marshal.FreeHGlobal(lpOutBuffer);
 
                 if (result)
                 {
-                    return (rr.SectorsPerTrack);
+                    return (geometry.SectorsPerTrack);
                 }
                 else return -1;
 
             }
             else
             {
-                Marshal.FreeHGlobal(lpInBuffer);
+                Marshal.FreeHGlobal(lpOutBuffer);
                 return -1;
             }
         }
