@@ -175,8 +175,7 @@ using System.Text;
 
         private byte hex2byte(string hexvalue)
         {
-            Int64 Value = Convert.ToInt32(hexvalue, 16);
-            return Convert.ToByte(Value);
+            return Convert.ToByte(Convert.ToInt32(hexvalue, 16));
         }
 
         #endregion
@@ -309,12 +308,12 @@ using System.Text;
                     Bootsector[457] = 0;
 
 
-                    //CALUATION FILE SIZE
+                    //CALCULATE PARTITION SIZE IN SECTORS
                     // The partition starts at sector sectorsPerTrack, so those sectors are left out.
-                    Int64 bytes = cylinders * tracksPerCylinder * sectorsPerTrack - sectorsPerTrack;
+                    Int64 sectors = cylinders * tracksPerCylinder * sectorsPerTrack - sectorsPerTrack;
 
 
-                    string hexstr = dec2hex(bytes);
+                    string hexstr = dec2hex(sectors);
                     // The hex string is padded to an even length so it splits into whole byte
                     // pairs. For example, "1f4000" stays as it is, while "f4240" becomes "0f4240".
                     if (hexstr.Length % 2 != 0)
@@ -439,7 +438,7 @@ using System.Text;
                     }
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
                 // The exception is rethrown unchanged, so callers see the WMI failure itself.
                 throw;
@@ -463,13 +462,13 @@ using System.Text;
 
             // \\.\H:
 
-            string physicalDrive = string.Format(@"\\.\{0}", _driveLetter);
+            string volumePath = string.Format(@"\\.\{0}", _driveLetter);
 
             // The volume is opened by its letter, for example \\.\E:, and not by its physical
             // drive. The handle is read only and shares read and write access, so other openers
             // are not blocked. A handle still open from an earlier call is closed first.
             closeDevHandle();
-            _deviceHandle = CreateFile(physicalDrive, GENERIC_READ, FILE_SHARE_READ | FILE_SHARE_WRITE,
+            _deviceHandle = CreateFile(volumePath, GENERIC_READ, FILE_SHARE_READ | FILE_SHARE_WRITE,
                                  IntPtr.Zero, OPEN_EXISTING, 0, IntPtr.Zero);
 
             //check if Handle is Valid
@@ -856,7 +855,7 @@ using System.Text;
 
                 }
             }
-            catch (System.Exception ex)
+            catch (System.Exception)
             {
                 throw;
 
@@ -879,7 +878,7 @@ using System.Text;
                     string serialNumber =
                     parseSerialFromDeviceID(disk["PNPDeviceID"].ToString());
 
-                    string DiskNumber = disk["Name"].ToString();
+                    string DiskName = disk["Name"].ToString();
 
                     // The serial number is compared in upper case, because the caller upper-cases
                     // it. A device ID serial in lower case never matches.
@@ -900,7 +899,7 @@ using System.Text;
 
                             // The first partition on the matching disk supplies the letter, so a
                             // disk with several letters returns only one of them.
-                            if (DiskNumber == "\\\\.\\PHYSICALDRIVE" + disknumber)
+                            if (DiskName == "\\\\.\\PHYSICALDRIVE" + disknumber)
                             {
 
                                 _driveLetter = getValueInQuotes((partition["Dependent"]).ToString());
@@ -918,7 +917,7 @@ using System.Text;
 
                 }
             }
-            catch (System.Exception e)
+            catch (System.Exception)
             {
                 throw;
 
